@@ -494,10 +494,9 @@ namespace LANNOLOR.HazardMapping.Data
             ResultFile = PfsReadFilename(ptr, "TwoD_File_Name", 1, 1, ResultFile);
             ResultItem = PfsReadParam<int>(ptr, "Item_Number", 1, 1, ResultItem);
 
-            // The result kind is inferred from the extension only, compared case-sensitively. Any
-            // extension other than ".dfs2" counts as not grid based. ValidateData relies on this
-            // flag.
-            IsGridBasedResult = Path.GetExtension(ResultFile) == ".dfs2";
+            // The result kind is inferred from the extension only, ignoring case. Any extension
+            // other than ".dfs2" counts as not grid based. ValidateData relies on this flag.
+            IsGridBasedResult = string.Equals(Path.GetExtension(ResultFile), ".dfs2", StringComparison.OrdinalIgnoreCase);
 
             IntPtr dataPtr = PfsGetSection(pfsHandle, "Data", 1);
             string template = string.Empty;
@@ -518,9 +517,9 @@ namespace LANNOLOR.HazardMapping.Data
 
             int rows = speedStrs.Length;
             List<string[]> lstRows = new List<string[]>();
-            // With one speed entry or fewer, the default single-label table is used instead of
+            // With an empty speed keyword, the default single-label table is used instead of
             // reading row_ keywords.
-            if (rows > 1)
+            if (strSpeed.Length > 0)
             {
                 for (int i = 0; i < rows; i++)
                 {
@@ -881,7 +880,7 @@ namespace LANNOLOR.HazardMapping.Data
                     result = false;
                 }
 
-                string outExtension = System.IO.Path.GetExtension(OutputFile);
+                string outExtension = System.IO.Path.GetExtension(OutputFile).ToLowerInvariant();
                 // A ".dfs2" output needs a grid result and a ".dfsu" output needs a non-grid
                 // result. Other extensions pass this check.
                 if ((".dfs2" == outExtension && !IsGridBasedResult) ||

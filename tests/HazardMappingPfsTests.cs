@@ -101,6 +101,17 @@ namespace LANNOLOR.HazardMapping.Tests
         }
 
         [Fact]
+        public void SaveThenLoad_KeepsOneSpeedRow()
+        {
+            HazardMappingPfs tool = new HazardMappingPfs(new RootPfs());
+            tool.HazardData = Table(new object[] { "Speed/depth", 0.5, 1.0 }, new object[] { 0.25, 0.1, 0.2 });
+
+            HazardMappingPfs loaded = SaveAndLoad(tool, new HazardMappingPfs(new RootPfs()));
+
+            Assert.Equal(Cells(tool.HazardData), Cells(loaded.HazardData));
+        }
+
+        [Fact]
         public void Load_HandWrittenFile()
         {
             string file = Path.Combine(m_Folder, "hand.pfs");

@@ -39,7 +39,7 @@ namespace LANNOLOR.HazardMapping.Data
         /// Rows are Hazard, Velocity, Depth, Surface, the same order ThresholdsIndex uses. Columns
         /// are start, peak, duration.
         /// </summary>
-        private float[,] m_Threshoalds = new float[,]
+        private float[,] m_Thresholds = new float[,]
                                              {
                                                  {0.001f, 0.001f, 0.001f}, {0.05f, 0.001f, 0.001f},
                                                  {0.05f, 0.001f, 0.001f}, {0.05f, 0.001f, 0.001f}
@@ -233,11 +233,11 @@ namespace LANNOLOR.HazardMapping.Data
         {
             get
             {
-                return m_Threshoalds;
+                return m_Thresholds;
             }
             set
             {
-                SetPropertyField(ref m_Threshoalds, value);
+                SetPropertyField(ref m_Thresholds, value);
             }
         }
 
@@ -284,10 +284,10 @@ namespace LANNOLOR.HazardMapping.Data
             HelpTopicId = 1027;
             SetToolTitle("Hazard Mapping");
             // Defaults are set here, so every property has a value before any file is read.
-            ResotreDefault();
+            RestoreDefault();
         }
 
-        private void ResotreDefault()
+        private void RestoreDefault()
         {
             IsGridBasedResult = true;
             ResultFile = string.Empty;
@@ -411,21 +411,21 @@ namespace LANNOLOR.HazardMapping.Data
             PfsEndSection(pfsRoot);
 
             PfsAddSection(pfsRoot, "Thresholds");
-            PfsWriteKeyword(pfsRoot, "Hazard_start", m_Threshoalds[0, 0]);
-            PfsWriteKeyword(pfsRoot, "Hazard_peak", m_Threshoalds[0, 1]);
-            PfsWriteKeyword(pfsRoot, "Hazard_duration", m_Threshoalds[0, 2]);
+            PfsWriteKeyword(pfsRoot, "Hazard_start", m_Thresholds[0, 0]);
+            PfsWriteKeyword(pfsRoot, "Hazard_peak", m_Thresholds[0, 1]);
+            PfsWriteKeyword(pfsRoot, "Hazard_duration", m_Thresholds[0, 2]);
 
-            PfsWriteKeyword(pfsRoot, "Velocity_start", m_Threshoalds[1, 0]);
-            PfsWriteKeyword(pfsRoot, "Velocity_peak", m_Threshoalds[1, 1]);
-            PfsWriteKeyword(pfsRoot, "Velocity_duration", m_Threshoalds[1, 2]);
+            PfsWriteKeyword(pfsRoot, "Velocity_start", m_Thresholds[1, 0]);
+            PfsWriteKeyword(pfsRoot, "Velocity_peak", m_Thresholds[1, 1]);
+            PfsWriteKeyword(pfsRoot, "Velocity_duration", m_Thresholds[1, 2]);
 
-            PfsWriteKeyword(pfsRoot, "Depth_start", m_Threshoalds[2, 0]);
-            PfsWriteKeyword(pfsRoot, "Depth_peak", m_Threshoalds[2, 1]);
-            PfsWriteKeyword(pfsRoot, "Depth_duration", m_Threshoalds[2, 2]);
+            PfsWriteKeyword(pfsRoot, "Depth_start", m_Thresholds[2, 0]);
+            PfsWriteKeyword(pfsRoot, "Depth_peak", m_Thresholds[2, 1]);
+            PfsWriteKeyword(pfsRoot, "Depth_duration", m_Thresholds[2, 2]);
 
-            PfsWriteKeyword(pfsRoot, "Surface_start", m_Threshoalds[3, 0]);
-            PfsWriteKeyword(pfsRoot, "Surface_peak", m_Threshoalds[3, 1]);
-            PfsWriteKeyword(pfsRoot, "Surface_duration", m_Threshoalds[3, 2]);
+            PfsWriteKeyword(pfsRoot, "Surface_start", m_Thresholds[3, 0]);
+            PfsWriteKeyword(pfsRoot, "Surface_peak", m_Thresholds[3, 1]);
+            PfsWriteKeyword(pfsRoot, "Surface_duration", m_Thresholds[3, 2]);
             PfsEndSection(pfsRoot);
 
             // This closes the Data section. Output is written at the root level, and ReadData
@@ -650,7 +650,7 @@ namespace LANNOLOR.HazardMapping.Data
         }
 
         /// <summary>
-        /// Matching is case-sensitive and exact. The indices are the row numbers of m_Threshoalds.
+        /// Matching is case-sensitive and exact. The indices are the row numbers of m_Thresholds.
         /// </summary>
         private int ThresholdsIndex(string analysisName)
         {
@@ -678,19 +678,19 @@ namespace LANNOLOR.HazardMapping.Data
             // This value is only the fallback for the start read.
             float thresholdVal = 0.00001f;
             thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_start", analysisName), 1, 1, thresholdVal);
-            m_Threshoalds[index, 0] = thresholdVal;
+            m_Thresholds[index, 0] = thresholdVal;
 
             // The fallback here is the start value just read, not the stored peak. A missing peak
             // therefore takes the start threshold.
             thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_peak", analysisName), 1, 1, thresholdVal);
-            m_Threshoalds[index, 1] = thresholdVal;
+            m_Thresholds[index, 1] = thresholdVal;
 
             // If reading the duration throws, the stored duration stays as it was, and start and
             // peak are already updated.
             try
             {
                 thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_duration", analysisName), 1, 1, thresholdVal);
-                m_Threshoalds[index, 2] = thresholdVal;
+                m_Thresholds[index, 2] = thresholdVal;
             }
             catch
             {

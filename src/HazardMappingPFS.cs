@@ -365,15 +365,15 @@ namespace LANNOLOR.HazardMapping.Data
             // starts at 1 on both sides.
             for (int i = 1; i < HazardData.Rows.Count; i++)
             {
-                string[] val = new string[HazardData.Columns.Count - 1];
+                string[] rowStrs = new string[HazardData.Columns.Count - 1];
                 for (int j = 1; j < HazardData.Columns.Count; j++)
                 {
-                    var str = double.Parse(HazardData.Rows[i][j].ToString());
-                    val[j - 1] = Convert.ToString(str, CultureInfo.InvariantCulture);
+                    var val = double.Parse(HazardData.Rows[i][j].ToString());
+                    rowStrs[j - 1] = Convert.ToString(val, CultureInfo.InvariantCulture);
 
                 }
 
-                PfsWriteKeyword(pfsRoot, string.Format("row_{0}", i), string.Join(",", val));
+                PfsWriteKeyword(pfsRoot, string.Format("row_{0}", i), string.Join(",", rowStrs));
             }
             PfsEndSection(pfsRoot);
 
@@ -672,24 +672,24 @@ namespace LANNOLOR.HazardMapping.Data
             }
             return -1;
         }
-        private void ReadThresholds(IntPtr pfsTabular, string analysisName)
+        private void ReadThresholds(IntPtr pfsSection, string analysisName)
         {
             int index = ThresholdsIndex(analysisName);
             // This value is only the fallback for the start read.
             float thresholdVal = 0.00001f;
-            thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_start", analysisName), 1, 1, thresholdVal);
+            thresholdVal = PfsReadParam<float>(pfsSection, string.Format("{0}_start", analysisName), 1, 1, thresholdVal);
             m_Thresholds[index, 0] = thresholdVal;
 
             // The fallback here is the start value just read, not the stored peak. A missing peak
             // therefore takes the start threshold.
-            thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_peak", analysisName), 1, 1, thresholdVal);
+            thresholdVal = PfsReadParam<float>(pfsSection, string.Format("{0}_peak", analysisName), 1, 1, thresholdVal);
             m_Thresholds[index, 1] = thresholdVal;
 
             // If reading the duration throws, the stored duration stays as it was, and start and
             // peak are already updated.
             try
             {
-                thresholdVal = PfsReadParam<float>(pfsTabular, string.Format("{0}_duration", analysisName), 1, 1, thresholdVal);
+                thresholdVal = PfsReadParam<float>(pfsSection, string.Format("{0}_duration", analysisName), 1, 1, thresholdVal);
                 m_Thresholds[index, 2] = thresholdVal;
             }
             catch
@@ -701,7 +701,7 @@ namespace LANNOLOR.HazardMapping.Data
         /// <summary>
         /// Flags are found by substring, so their order in the file does not matter.
         /// </summary>
-        private void ReadSelection(IntPtr pfsTabular, string analysisName)
+        private void ReadSelection(IntPtr pfsSection, string analysisName)
         {
             string result = string.Empty;
             int index = AnalysisIndex(analysisName);
@@ -712,7 +712,7 @@ namespace LANNOLOR.HazardMapping.Data
                 SelectedAnalysis[index, i] = false;
             }
 
-            result = PfsReadParam<string>(pfsTabular, analysisName, 1, 1, result);
+            result = PfsReadParam<string>(pfsSection, analysisName, 1, 1, result);
             if (result.IndexOf("Dynamic") >= 0)
             {
                 SelectedAnalysis[index, 0] = true;

@@ -694,7 +694,6 @@ namespace LANNOLOR.HazardMapping.Data
             }
             catch
             {
-                ;
             }
         }
 
